@@ -1,0 +1,6 @@
+namespace Mathematics
+{
+  internal partial class Functions
+  {
+  }
+}

@@ -1,0 +1,13 @@
+namespace Mathematics
+{
+  /// <summary>
+  /// How an operation takes its operands.
+  /// </summary>
+  internal enum OperationType
+  {
+    OneSidedLeft,
+    TwoSidedLeftAssociative,
+    TwoSidedRightAssociative,
+    OneSidedRightAndTwoSidedLeftAssociative
+  }
+}

@@ -1,0 +1,13 @@
+using System;
+#if WINDOWS_PHONE
+#endif
+
+namespace Mathematics
+{
+    public class UnexpectedCalculatorException : Exception
+    {
+        public UnexpectedCalculatorException() : base() { }
+        public UnexpectedCalculatorException(string message) : base(message) { }
+        public UnexpectedCalculatorException(string message, Exception inner) : base(message, inner) { }
+    }
+}
