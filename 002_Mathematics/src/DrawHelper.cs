@@ -158,7 +158,7 @@ namespace Mathematics
                 if (calculator.Operations[tree.Term.Name].Type ==
                     OperationType.OneSidedRightAndTwoSidedLeftAssociative)
                 {
-                    // One-sided right unary, two-sided left associative operation, e.g. factorial
+                    // One-sided right unary, two-sided left associative operation, e.g. unary minus
                     if (calculator.NeedRightBrackets(tree))
                     {
                         DrawBrackets(tree[0]);
@@ -182,9 +182,9 @@ namespace Mathematics
                         fontSize);
                 }
                 else if (calculator.Operations[tree.Term.Name].Type ==
-                    OperationType.OneSidedLeftAndOneSidedRightAssociative)
+                    OperationType.OneSidedLeftAssociative)
                 {
-                    // One-sided left unary, and left and right associative operation, e.g. unary minus
+                    // One-sided left unary operation, e.g. factorial
                     if (!Base.XEquals(tree[0].Term.Name, "/") &&
                         !Base.XEquals(tree[0].Term.Name, "^") &&
                         !Base.XEquals(tree[0].Term.Name, "√") &&

@@ -252,7 +252,7 @@ namespace Mathematics
       /// The array is kept as given, not copied, so later changes to it or its points also change
       /// this line.
       /// </summary>
-      public void Add(Point[] points)
+      public void Add(params Point[] points)
       {
         _list.Add(new Line(points));
       }

@@ -5,7 +5,7 @@ namespace Mathematics
   /// </summary>
   internal enum OperationType
   {
-    OneSidedLeft,
+    OneSidedLeftAssociative,
     TwoSidedLeftAssociative,
     TwoSidedRightAssociative,
     OneSidedRightAndTwoSidedLeftAssociative

@@ -506,7 +506,7 @@ namespace Mathematics
         public class Factorial : Operation
         {
             public Factorial(Calculator calculator)
-                : base(calculator, Resources.OFactorial, 3, OperationType.OneSidedLeft)
+                : base(calculator, Resources.OFactorial, 3, OperationType.OneSidedLeftAssociative)
             {
             }
 
@@ -555,7 +555,7 @@ namespace Mathematics
         public class Degree : Operation
         {
             public Degree(Calculator calculator)
-                : base(calculator, Resources.ODegree, 3, OperationType.OneSidedLeft)
+                : base(calculator, Resources.ODegree, 3, OperationType.OneSidedLeftAssociative)
             {
             }
 
@@ -591,7 +591,7 @@ namespace Mathematics
         public class Percent : Operation
         {
             public Percent(Calculator calculator)
-                : base(calculator, Resources.OPercent, 3, OperationType.OneSidedLeft)
+                : base(calculator, Resources.OPercent, 3, OperationType.OneSidedLeftAssociative)
             {
             }
 

@@ -1,0 +1,12 @@
+using Mathematics;
+using Xunit;
+
+public class TesterTests
+{
+    [Fact]
+    public void SelfTestRunsToTheEnd()
+    {
+        // E16: the engine's own self-test throws a TestException on the first wrong result.
+        Tester.Test();
+    }
+}
