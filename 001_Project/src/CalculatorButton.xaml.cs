@@ -323,7 +323,7 @@ namespace Project
                 s = s.Remove(cursor, 1);
             }
             Tree tree = _calculator.CreateDrawingTree(s);
-            _calculator.Draw(tree, Mathematics.FontSize.Normal, cursor);
+            _calculator.Draw(tree, Mathematics.FontSize.Medium, cursor);
             // The canvas is sized to the drawn tree times the zoom so that the formula fits
             // exactly.
             control.Width = tree.Drawing.Width * _drawer.Zoom;

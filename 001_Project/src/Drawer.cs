@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using Mathematics;
-using Mathematics.Drawing;
 
 namespace Project
 {
@@ -118,7 +117,7 @@ namespace Project
             }
             for (int i = 0; i < tree.Drawing.Texts.Count; i++)
             {
-                Text text = tree.Drawing.Texts[i];
+                Drawing.Text text = tree.Drawing.Texts[i];
                 // The "|" text is the cursor; it is skipped entirely when this drawer has no
                 // cursor animation.
                 if (!(text.Content == "|" && !_drawCursor)) // don't draw blink char in non-cursive states
@@ -174,7 +173,7 @@ namespace Project
                 Mathematics.Drawing.Line line = tree.Drawing.Lines[i];
                 switch (line.Type)
                 {
-                    case LineType.Line:
+                    case Drawing.LineType.Line:
                         // A polyline of n points becomes n-1 separate segments with round caps so
                         // joints look continuous.
                         for (int j = 0; j < line.Count - 1; j++)

@@ -407,7 +407,7 @@ namespace Project
             if (this._outputTree != null && this._errors.Count == 0 && !this._mouseMove.WasMoving)
             {
                 this._editor.Clear();
-                this._editor.Insert(this._calculator.CreateTermString(this._outputTree, OutputType.Calculator));
+                this._editor.Insert(this._calculator.CreateTermString(this._outputTree, OutputType.String2DWithVariables));
 
                 this._inputTree = this._calculator.CreateDrawingTree(this._editor.GetTermWithPlaceholders());
                 this._outputTree = null;
@@ -643,7 +643,7 @@ namespace Project
                 {
                     if (this._outputTree != null && this._errors.Count == 0)
                     {
-                        Clipboard.SetText(this._calculator.CreateTermString(this._outputTree, OutputType.Clipboard));
+                        Clipboard.SetText(this._calculator.CreateTermString(this._outputTree, OutputType.String));
                     }
                 }
                 else if (button.Key.Name[0] == '=')
