@@ -269,6 +269,8 @@ namespace Project
                 }
                 catch
                 {
+                    // Fields read before the failure are dropped with the partly filled instance.
+                    data = new Data(splitterY);
                     AddDefault(data);
                 }
                 // The stream is closed after both the success and the fallback path; an exception
