@@ -604,8 +604,8 @@ namespace Project
                 // them, since the input is about to change.
                 if (button.Key.Name != "shift" &&
                     button.Key.Name != "angleMeasure" &&
-                    button.Key.Name != "?" &&
-                    button.Key.Name != "$" &&
+                    button.Key.Name != "help" &&
+                    button.Key.Name != "donation" &&
                     button.Key.Name != "review" &&
                     button.Key.Name != "outputToClipboard" &&
                     button.Key.Name != "left" &&
@@ -775,8 +775,8 @@ namespace Project
                 // scrolling even though they keep the result.
                 if (button.Key.Name != "shift" &&
                     button.Key.Name != "angleMeasure" &&
-                    button.Key.Name != "?" &&
-                    button.Key.Name != "$" &&
+                    button.Key.Name != "help" &&
+                    button.Key.Name != "donation" &&
                     button.Key.Name != "review" &&
                     button.Key.Name != "outputToClipboard")
                 {
