@@ -1167,8 +1167,8 @@ namespace Mathematics
                 }
             }
             // Implicit multiplication: inserts "*" wherever IsInvisibleTimes allows it, for
-            // example 2sin(x) or (a)(b). The inserted token uses the list index i as its position,
-            // not a text offset. The i++ skips over the inserted operator.
+            // example 2sin(x) or (a)(b). The inserted token takes the text position of the term on
+            // its right. The i++ skips over the inserted operator.
             for (int i = 0; i < tree.Count - 1; i++)
             {
                 // A free-argument placeholder two to the left or three to the right marks a 2D
@@ -1177,7 +1177,7 @@ namespace Mathematics
                 bool containsRightAFreeArgument = (i + 3 < tree.Count) && tree[i + 3].Term.Type == TermType.PlaceholderFreeArgument;
                 if (IsInvisibleTimes(tree[i], tree[i + 1], containsLeftAFreeArgument, containsRightAFreeArgument))
                 {
-                    tree.Insert(i + 1, new Tree(TermType.Operation, "*", i));
+                    tree.Insert(i + 1, new Tree(TermType.Operation, "*", tree[i + 1].Term.Position));
                     i++;
                 }
             }
@@ -1304,9 +1304,11 @@ namespace Mathematics
                     }
                     else
                     {
-                        // Convert.ToInt32 throws on a non-numeric or empty suffix. A third "#"
+                        // A non-numeric or empty suffix is an invalid digit. A third "#"
                         // part is ignored.
-                        number = Base.DoubleFromBase(string.Join(".", termSplitted2), Convert.ToInt32(termSplitted[1]), out error);
+                        int valueBase;
+                        error = !int.TryParse(termSplitted[1], out valueBase);
+                        number = error ? 0 : Base.DoubleFromBase(string.Join(".", termSplitted2), valueBase, out error);
                     }
                     if (error)
                     {

@@ -97,9 +97,8 @@ namespace Mathematics
         /// <returns>True if error/warning/problem already exists in the collection; otherwise false.</returns>
         private bool Contains(Error error)
         {
-            // Only the first _errorCount items are checked, so duplicate errors are dropped but
-            // syntax warnings can be added more than once.
-            for (int index = 0; index < _errorCount; index++)
+            // Errors and syntax warnings are both checked, so no duplicate is added.
+            for (int index = 0; index < _list.Count; index++)
             {
                 if (_list[index].Type == error.Type &&
                     Base.XEquals(_list[index].Name, error.Name) &&

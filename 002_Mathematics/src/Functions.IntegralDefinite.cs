@@ -58,12 +58,14 @@ namespace Mathematics
               maximum = argument1.Term.Value;
 
               // The closure changes the shared variable for each sample. This relies on the
-              // calculator re-reading Value on every Calculate call.
+              // calculator re-reading Value on every Calculate call. Its value is put back after.
+              double? value = variable.Value;
               double result = algorithmnMethod(subFunction ?? (subFunction = (double x) =>
               {
                 variable.Value = x;
                 return this.Calculator.Calculate(argumentFunction).Term.Value;
               }), minimum, maximum);
+              variable.Value = value;
 
               if (addVariable)
               {
@@ -181,9 +183,9 @@ namespace Mathematics
         var t = _doubleExponentialAbscissas;
         var w = _doubleExponentialWeights;
 
-        // The tolerance is scaled by c, because the error is measured before the final
-        // multiplication by c.
-        targetAbsoluteError = targetAbsoluteError * c;
+        // The tolerance is divided by c, because the error is measured before the final
+        // multiplication by c. A narrow interval keeps the stricter tolerance times c.
+        targetAbsoluteError = targetAbsoluteError * Math.Min(c, 1 / c);
 
         // Index boundaries in the node tables: level k uses nodes levels[k] up to levels[k+1]-1.
         // The zero level uses node 0 and indices 1 to 3.

@@ -53,8 +53,9 @@ namespace Mathematics
           }
           else if (Base.XEquals(tree.Term.Name, "cot"))
           {
-            // The reciprocals round first, so an exact zero divides to infinity, e.g. cot(90°).
-            value = 1 / Math.Round(Math.Tan(radian), 15);
+            // The reciprocals round first, so an exact zero divides to infinity, e.g. cot(0°); cot
+            // rounds its result too, so cot(90°) shows 0.
+            value = Math.Round(1 / Math.Round(Math.Tan(radian), 15), 15);
           }
           else if (Base.XEquals(tree.Term.Name, "sec"))
           {

@@ -1676,10 +1676,9 @@ namespace Mathematics
             int expectedLastChar = "0123456789ABCDEF".IndexOf(expected[expected.Length - 1]);
 
             // Accepts a result whose last digit is exactly one above the expected last digit at
-            // the same length, for example expected "1.234" and result "1.235". This absorbs a
-            // last-digit rounding difference. It returns before the exponent check, so in that
-            // case the exponent is not compared.
-            if (expected.Length == result.Length && expectedLastChar == resultLastChar - 1)
+            // the same length and exponent, for example expected "1.234" and result "1.235". This
+            // absorbs a last-digit rounding difference.
+            if (expected.Length == result.Length && expectedLastChar == resultLastChar - 1 && expectedExponent == exponent)
             {
                 return;
             }

@@ -108,6 +108,10 @@ public class CalculatorTests
         Assert.Equal("9", Calc("{id[x{<_>^[2]}][0][3]<_>}x"));
         Assert.Equal("2", Calc("{ids[{sin[x]}][0][π]<_>}x"));
         Assert.Equal("3.141593", Calc("{ida[x*{sin[x]}][0][π]<_>}x"));
+        // A wide interval still meets the tolerance: arctan(1000).
+        Assert.Equal("1.569796", Calc("{id[{[1]/[1+x{<_>^[2]}]}][0][1000]<_>}x"));
+        // An inner integral gives its variable back to the outer one: ∫₀² 0.5·x dx.
+        Assert.Equal("1", Calc("{id[{id[x][0][1]<_>}x*x][0][2]<_>}x"));
     }
 
     [Fact]
@@ -169,6 +173,7 @@ public class CalculatorTests
         Assert.Equal("FF#16", Calc("255", outputValueBase: 16));
         Assert.Equal("0.1#2", Calc("0.5", outputValueBase: 2));
         Assert.Equal("number contains invalid digit", Assert.Single(Errors("12#2")).Text);
+        Assert.Equal("number contains invalid digit", Assert.Single(Errors("12#")).Text);
     }
 
     [Fact]

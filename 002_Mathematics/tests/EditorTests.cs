@@ -66,6 +66,11 @@ public class EditorTests
         editor.SetBase(8);
         editor.Insert("*");
         Assert.Equal("2+FF#8*|", Show(editor));
+        // Left and right again step over the suffix, right up to the end of the term.
+        editor.MoveLeft();
+        Assert.Equal("2+FF|#8*", Show(editor));
+        editor.MoveRight();
+        Assert.Equal("2+FF#8*|", Show(editor));
 
         // The cursor steps over a structure's brackets as one unit.
         editor.Clear();
