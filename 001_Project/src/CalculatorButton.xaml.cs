@@ -107,8 +107,8 @@ namespace Project
 
         #region Private methods
         /// <summary>
-        /// Clears every text block and the drawing first, so a reused button keeps nothing from its
-        /// previous key.
+        /// Clears every text block, the unit names, the ellipse and the drawing first, so a reused
+        /// button keeps nothing from its previous key.
         /// </summary>
         private void SetFunction()
         {
@@ -121,6 +121,8 @@ namespace Project
             TextBlock2.Text = "";
             TextBlock3.Text = "";
             DrawingBox.Children.Clear();
+            TextBlock1.Tag = null;
+            Ellipse.Visibility = System.Windows.Visibility.Collapsed;
             _enableSwitcher = false;
             if (Key.Name == "shift")
             {

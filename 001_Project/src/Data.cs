@@ -200,26 +200,34 @@ namespace Project
             // FileMode.Create truncates any existing file, so a failure partway through leaves a
             // partial file that the next Load rejects through its catch.
             IsolatedStorageFileStream stream = _isolatedStorageFile.OpenFile(Filename, FileMode.Create);
-            XStream.Write(stream, Identifier);
-            XStream.Write(stream, Version);
-            XStream.Write(stream, _executionCounter);
-            XStream.Write(stream, _reviewed);
-            XStream.Write(stream, this.Zoom);
-            XStream.Write(stream, this.SplitterY);
-            XStream.Write(stream, _shiftKey.SwitchNumber);
-            XStream.Write(stream, _angleMeasureKey.SwitchNumber);
-            XStream.Write(stream, this.CursorIndex);
-            XStream.Write(stream, this.InputTerm);
-            XStream.Write(stream, this.Inputs.Count);
-            for (int i = 0; i < this.Inputs.Count; i++)
+            try
             {
-                XStream.Write(stream, this.Inputs[i]);
+                XStream.Write(stream, Identifier);
+                XStream.Write(stream, Version);
+                XStream.Write(stream, _executionCounter);
+                XStream.Write(stream, _reviewed);
+                XStream.Write(stream, this.Zoom);
+                XStream.Write(stream, this.SplitterY);
+                XStream.Write(stream, _shiftKey.SwitchNumber);
+                XStream.Write(stream, _angleMeasureKey.SwitchNumber);
+                XStream.Write(stream, this.CursorIndex);
+                XStream.Write(stream, this.InputTerm);
+                XStream.Write(stream, this.Inputs.Count);
+                for (int i = 0; i < this.Inputs.Count; i++)
+                {
+                    XStream.Write(stream, this.Inputs[i]);
+                }
+                // Requires _keyboards to be set, which happens only in Load, through the file or
+                // AddDefault; calling Save on an instance built with the constructor alone would fail
+                // here.
+                _keyboards.ToStream(stream);
             }
-            // Requires _keyboards to be set, which happens only in Load, through the file or
-            // AddDefault; calling Save on an instance built with the constructor alone would fail
-            // here.
-            _keyboards.ToStream(stream);
-            stream.Close();
+            finally
+            {
+                // Closed after a failed write too, so the file is not left locked for the next
+                // Save or Load.
+                stream.Close();
+            }
         }
 
         public static Data Load(double splitterY)

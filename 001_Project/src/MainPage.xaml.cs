@@ -412,6 +412,8 @@ namespace Project
                 this._inputTree = this._calculator.CreateDrawingTree(this._editor.GetTermWithPlaceholders());
                 this._outputTree = null;
                 this._errors = null;
+                App.Data.InputTerm = this._editor.Term;
+                App.Data.CursorIndex = this._editor.CursorIndex;
 
                 this.Draw();
             }
@@ -479,6 +481,8 @@ namespace Project
                 this._inputTree = this._calculator.CreateDrawingTree(this._editor.GetTermWithPlaceholders());
                 this._outputTree = null;
                 this._errors = null;
+                App.Data.InputTerm = this._editor.Term;
+                App.Data.CursorIndex = this._editor.CursorIndex;
 
                 this.Draw();
             }
