@@ -233,7 +233,7 @@ namespace Mathematics
                             _cursorIndex = _cursorIndexTest;
                             MoveRight();
                         }
-                        else if (_cursorIndexTest + 1 <= _term.Length)
+                        else
                         {
                             _cursorIndex = _cursorIndexTest + 1;
                         }
