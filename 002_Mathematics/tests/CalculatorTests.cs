@@ -33,7 +33,7 @@ public class CalculatorTests
     [Fact]
     public void CalculatesATerm()
     {
-        // E1: 2·9 − 2 + 6/4 − 0.5 + 2·π·0 + e^0
+        // 2·9 − 2 + 6/4 − 0.5 + 2·π·0 + e^0
         Assert.Equal("18", Calc("2(1+2)^2-{[8]√[3]}+{[3!]/[4]}-50%+2π0+e{<_>^[0]}"));
         Assert.Equal("0.5", Calc("{sin[30°]}"));
     }
@@ -53,7 +53,6 @@ public class CalculatorTests
     [Fact]
     public void ReportsAnErrorWithNameTextAndPosition()
     {
-        // E2
         Error error = Assert.Single(Errors("7/(2-2)"));
         Assert.Equal(ErrorType.MathError, error.Type);
         Assert.Equal("/", error.Name);
@@ -95,7 +94,6 @@ public class CalculatorTests
     [Fact]
     public void DerivesSymbolicallyInSeveralVariables()
     {
-        // E3
         Assert.Equal("3*x^2*y", Calc("{d[x{<_>^[3]}*y][x]}"));
         Assert.Equal("2*x*y", Calc("{d[x*y{<_>^[2]}][y]}"));
         Assert.Equal("cos(x)", Calc("{d[{sin[x]}][x]}"));
@@ -104,7 +102,7 @@ public class CalculatorTests
     [Fact]
     public void IntegratesDefinitely()
     {
-        // E4: id, Simpson's ids and the analytic ida
+        // id, Simpson's ids and the analytic ida
         Assert.Equal("9", Calc("{id[x{<_>^[2]}][0][3]<_>}x"));
         Assert.Equal("2", Calc("{ids[{sin[x]}][0][π]<_>}x"));
         Assert.Equal("3.141593", Calc("{ida[x*{sin[x]}][0][π]<_>}x"));
@@ -117,7 +115,6 @@ public class CalculatorTests
     [Fact]
     public void SimplifiesFreeVariables()
     {
-        // E5
         Assert.Equal("5*x", Calc("2*x+3*x", calculateVariables: false));
         Assert.Equal("b", Calc("a+b-a", calculateVariables: false));
         Assert.Equal("x^2", Calc("x*x", calculateVariables: false));
@@ -129,7 +126,6 @@ public class CalculatorTests
     [Fact]
     public void GcdLcmPrimeFactorsAndAbs()
     {
-        // E6
         Assert.Equal("6", Calc("{gcd[12][18]}"));
         Assert.Equal("12", Calc("{lcm[4][6]}"));
         Assert.Equal("2^3*3^2*5", Calc("{fact[360]}"));
@@ -141,7 +137,6 @@ public class CalculatorTests
     [Fact]
     public void Logarithms()
     {
-        // E7
         Assert.Equal("3", Calc("{log[8][2]}"));
         Assert.Equal("2", Calc("log(100;10)"));
         Assert.Equal("1", Calc("{ln[e]}"));
@@ -150,7 +145,6 @@ public class CalculatorTests
     [Fact]
     public void TrigonometryInThreeAngleMeasures()
     {
-        // E8
         Assert.Equal("1", Calc("{sin[{[π]/[2]}]}", angleMeasure: AngleMeasure.Radian));
         Assert.Equal("1", Calc("{sin[90]}", angleMeasure: AngleMeasure.Degree));
         Assert.Equal("1", Calc("{sin[100]}", angleMeasure: AngleMeasure.Gradian));
@@ -161,14 +155,13 @@ public class CalculatorTests
     [Fact]
     public void BodyMassIndex()
     {
-        // E9
         Assert.Equal("25", Calc("{bmi[1.8][81]}"));
     }
 
     [Fact]
     public void NumberBases()
     {
-        // E10: input with a base suffix; '=Hex', '=Oct', '=Bin' give the result with its suffix.
+        // Input with a base suffix; '=Hex', '=Oct', '=Bin' give the result with its suffix.
         Assert.Equal("255", Calc("FF#16"));
         Assert.Equal("FF#16", Calc("255", outputValueBase: 16));
         Assert.Equal("0.1#2", Calc("0.5", outputValueBase: 2));
@@ -179,7 +172,6 @@ public class CalculatorTests
     [Fact]
     public void OutputStrings()
     {
-        // E11
         Calculator calculator = Run("x{<_>^[2]}+{sin[x]}", out Tree result, calculateVariables: false);
         Assert.Equal("sin(x)+x^2", calculator.CreateTermString(result, OutputType.String));
         Assert.Equal("{sin[x]}+x{<_>^[2]}", calculator.CreateTermString(result, OutputType.String2D));
@@ -196,7 +188,6 @@ public class CalculatorTests
     [Fact]
     public void LongCalculationsAskForAThreadAndStopOnCancel()
     {
-        // E14
         Calculator quick = new Calculator();
         quick.CreateCalculationTree("{gcd[4][6]}");
         Assert.False(quick.UseNewThread);

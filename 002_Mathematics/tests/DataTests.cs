@@ -51,7 +51,7 @@ public class DataTests
     [Fact]
     public void SaveAndLoadKeepTheState()
     {
-        // P9: a first start has the defaults; what is changed is saved and restored, one run more.
+        // A first start has the defaults; what is changed is saved and restored, one run more.
         Data data = Data.Load(300);
         AssertDefaults(data);
 

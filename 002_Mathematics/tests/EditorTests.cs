@@ -16,7 +16,7 @@ public class EditorTests
     [Fact]
     public void EditsTheInput()
     {
-        // E12: typing 1 + fraction 2/3, then a power with its placeholder, then deleting and clearing.
+        // Typing 1 + fraction 2/3, then a power with its placeholder, then deleting and clearing.
         Editor editor = new Editor();
         editor.Insert("1+");
         editor.InsertDrawing(Fraction);
@@ -99,7 +99,7 @@ public class EditorTests
     [Fact]
     public void LaysOutAFormulaAndPlacesTheCursorOnATap()
     {
-        // E13: as MainPage draws its input: fraction parts in the small font, and a tap on a part
+        // As MainPage draws its input: fraction parts in the small font, and a tap on a part
         // puts the cursor there.
         Calculator calculator = new Calculator();
         calculator.MeasureText = Measure;

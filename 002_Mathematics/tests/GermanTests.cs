@@ -13,7 +13,6 @@ public class GermanTests
     [Fact]
     public void GermanMessages()
     {
-        // E15
         FieldInfo[] messages = typeof(Resources).GetFields(BindingFlags.Public | BindingFlags.Static)
             .Where(field => field.FieldType == typeof(string) && !field.IsLiteral && !field.IsInitOnly).ToArray();
         object[] english = messages.Select(field => field.GetValue(null)).ToArray();

@@ -6,7 +6,7 @@ public class TesterTests
     [Fact]
     public void SelfTestRunsToTheEnd()
     {
-        // E16: the engine's own self-test throws a TestException on the first wrong result.
+        // The engine's own self-test throws a TestException on the first wrong result.
         Tester.Test();
     }
 }
