@@ -176,7 +176,7 @@ namespace Project
 
                 // Datos
 
-                this._calculator.AngleMeasure = (AngleMeasure)(int)App.Data.AngleMeasureKey.SwitchNumber;
+                this._calculator.AngleMeasure = (AngleMeasure)App.Data.AngleMeasureKey.SwitchNumber;
                 
                 this.InputControlZoomer.ScaleX = App.Data.Zoom;
                 this.InputControlZoomer.ScaleY = App.Data.Zoom;
@@ -200,7 +200,7 @@ namespace Project
                 // Crear las teclas
 
                 this.CreateKeyboards();
-                this.SelectKeyboardGrid((int)App.Data.ShiftKey.SwitchNumber);
+                this.SelectKeyboardGrid(App.Data.ShiftKey.SwitchNumber);
 
                 // Cargar los datos de entrada
 
@@ -625,7 +625,7 @@ namespace Project
                 }
                 else if (button.Key.Name == "angleMeasure")
                 {
-                    this._calculator.AngleMeasure = (AngleMeasure)(int)App.Data.AngleMeasureKey.SwitchNumber;
+                    this._calculator.AngleMeasure = (AngleMeasure)App.Data.AngleMeasureKey.SwitchNumber;
                 }
                 else if (button.Key.Name == "help")
                 {

@@ -234,7 +234,7 @@ namespace Mathematics
           }
 
           // At the top level the terms already belong to root, so only nested levels copy into it.
-          if ((object)root != (object)tree)
+          if (root != tree)
           {
             int nodeSign = first ? rootSign : rootSign * sign;
 
@@ -481,7 +481,7 @@ namespace Mathematics
             root[0].Term.Value = root[0].Term.Value * -1;
           }
 
-          if ((object)root != (object)tree)
+          if (root != tree)
           {
             int nodeSign = first ? rootSign : rootSign * sign;
 
