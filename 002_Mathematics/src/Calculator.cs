@@ -585,7 +585,7 @@ namespace Mathematics
                 {
                     // Values in Mathematica output are always in base 10 with scientific notation
                     // as "*10^e" boxes.
-                    string s = Base.DoubleToBase(tree.Term.Value, 10, _outputDigitsCalculation, out exponent).Replace(".", ".");
+                    string s = Base.DoubleToBase(tree.Term.Value, 10, _outputDigitsCalculation, out exponent);
                     if (exponent != 0)
                     {
                         s += "*\\(10\\)\\^\\(" + exponent + "\\)";

@@ -577,7 +577,7 @@ namespace Mathematics
             // Size of the term name (big font -> medium font)
             TextSize termNameSize = measureText(tree.Term.ToTermString(), FontSize.Medium);
             // Total size
-            double width = 0.0, heightTop = 0.0, heightBottom = 0.0;
+            double width = 0.0, heightBottom = 0.0;
             for (int index = 0; index < tree.Count; index++)
             {
                 width += tree[index].Drawing.Width + 10;
