@@ -252,7 +252,7 @@ namespace Mathematics
         public static string XToString(this double value)
         {
             int exponent;
-            string result = DoubleToBase(value, 10, 15, out exponent);
+            string result = DoubleToBase(value, 10, Resources.MaxDigits, out exponent);
             if (exponent != 0) { result += "*" + 10 + "^" + exponent; }
             return result;
         }

@@ -107,9 +107,9 @@ namespace Mathematics
             _functions = new FunctionCollection();
             _functions.Add(new Functions.Logarithm(this));
             _functions.Add(new Functions.LogarithmNatural(this));
-            _functions.Add(new Functions.Variable(this, "e", 2.718281828459045));
-            _functions.Add(new Functions.Variable(this, "π", 3.141592653589793));
-            _functions.Add(new Functions.Variable(this, "pi", 3.141592653589793));
+            _functions.Add(new Functions.Variable(this, "e", Math.E));
+            _functions.Add(new Functions.Variable(this, "π", Math.PI));
+            _functions.Add(new Functions.Variable(this, "pi", Math.PI));
             _functions.Add(new Functions.Trigonometric(this, "sin"));
             _functions.Add(new Functions.Trigonometric(this, "cos"));
             _functions.Add(new Functions.Trigonometric(this, "tan"));
