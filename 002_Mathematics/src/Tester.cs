@@ -1757,23 +1757,23 @@ namespace Mathematics
         /// </summary>
         static void Simplify(string term, string expected)
         {
-            Calculator _calc = new Calculator();
-            _calc.CalculateVariables = _calculateVariables;
-            _calc.AngleMeasure = _angleMeasure;
-            _calc.OutputDigits = _outputDigits;
-            _calc.OutputDigits2 = _outputDigits;
-            _calc.OutputDigitsCalculation = _outputDigits;
-            _calc.OutputValueBase = _outputValueBase;
+            Calculator calculator = new Calculator();
+            calculator.CalculateVariables = _calculateVariables;
+            calculator.AngleMeasure = _angleMeasure;
+            calculator.OutputDigits = _outputDigits;
+            calculator.OutputDigits2 = _outputDigits;
+            calculator.OutputDigitsCalculation = _outputDigits;
+            calculator.OutputValueBase = _outputValueBase;
 
-            Tree tree = _calc.CreateCalculationTree(term);
-            _calc.CreateTermString(tree, OutputType.Mathematica);
+            Tree tree = calculator.CreateCalculationTree(term);
+            calculator.CreateTermString(tree, OutputType.Mathematica);
 
-            Tree simplified = ((Functions.Simplification)_calc.Functions["s"]).Simplify(tree);
-            _calc.CreateTermString(simplified, OutputType.Mathematica);
+            Tree simplified = ((Functions.Simplification)calculator.Functions["s"]).Simplify(tree);
+            calculator.CreateTermString(simplified, OutputType.Mathematica);
 
             // Only the plain string form is compared; the Mathematica strings built above are not
             // checked.
-            string result = _calc.CreateTermString(simplified, OutputType.String);
+            string result = calculator.CreateTermString(simplified, OutputType.String);
 
             if (!Base.XEquals(expected, result))
             {
@@ -1837,26 +1837,26 @@ namespace Mathematics
         /// </summary>
         static void Calculate(string term, string expectedOutput, string expectedCalculation, OutputType outputType)
         {
-            Calculator _calc = new Calculator();
-            _calc.CalculateVariables = _calculateVariables;
-            _calc.AngleMeasure = _angleMeasure;
-            _calc.OutputDigits = _outputDigits;
-            _calc.OutputDigits2 = _outputDigits;
-            _calc.OutputDigitsCalculation = _outputDigits;
-            _calc.OutputValueBase = _outputValueBase;
+            Calculator calculator = new Calculator();
+            calculator.CalculateVariables = _calculateVariables;
+            calculator.AngleMeasure = _angleMeasure;
+            calculator.OutputDigits = _outputDigits;
+            calculator.OutputDigits2 = _outputDigits;
+            calculator.OutputDigitsCalculation = _outputDigits;
+            calculator.OutputValueBase = _outputValueBase;
 
-            Tree tree = _calc.CreateCalculationTree(term);
+            Tree tree = calculator.CreateCalculationTree(term);
 
-            string result = _calc.CreateTermString(tree, outputType);
+            string result = calculator.CreateTermString(tree, outputType);
 
             if (!Base.XEquals(expectedOutput, result))
             {
                 TestException.Throw("Output", expectedOutput, result);
             }
 
-            Tree tree2 = _calc.CreateCalculationTree(term);
+            Tree tree2 = calculator.CreateCalculationTree(term);
 
-            string result2 = _calc.CreateTermString(tree2, outputType);
+            string result2 = calculator.CreateTermString(tree2, outputType);
 
             if (!Base.XEquals(expectedOutput, result2))
             {
@@ -1865,22 +1865,22 @@ namespace Mathematics
 
             // Calculates the first tree only after both trees were parsed, so the second parse
             // cannot depend on the first calculation.
-            Tree calculation = _calc.Calculate(tree);
+            Tree calculation = calculator.Calculate(tree);
 
             CheckTreeForSameItems1(tree, calculation);
 
-            result = _calc.CreateTermString(calculation, outputType);
+            result = calculator.CreateTermString(calculation, outputType);
 
             if (!Base.XEquals(expectedCalculation, result))
             {
                 TestException.Throw("Calculated Output", expectedCalculation, result);
             }
 
-            Tree calculation2 = _calc.Calculate(tree2);
+            Tree calculation2 = calculator.Calculate(tree2);
 
             CheckTreeForSameItems1(tree2, calculation2);
 
-            result2 = _calc.CreateTermString(calculation2, outputType);
+            result2 = calculator.CreateTermString(calculation2, outputType);
 
             if (!Base.XEquals(expectedCalculation, result2))
             {
@@ -1894,29 +1894,29 @@ namespace Mathematics
         /// </summary>
         static void CalculateWithError(string term, params Error[] expectedErrors)
         {
-            Calculator _calc = new Calculator();
-            _calc.CalculateVariables = false;
+            Calculator calculator = new Calculator();
+            calculator.CalculateVariables = false;
 
-            Tree tree = _calc.CreateCalculationTree(term);
+            Tree tree = calculator.CreateCalculationTree(term);
 
-            Tree calculation = _calc.Calculate(tree);
+            Tree calculation = calculator.Calculate(tree);
 
             // Math errors, such as infinity or NaN, are collected only by this pass after
             // calculation.
-            _calc.FindInvalidValues(calculation);
+            calculator.FindInvalidValues(calculation);
 
             CheckTreeForSameItems1(tree, calculation);
 
             // The count is checked first so the loop below can index expectedErrors for every
             // reported error.
-            if (expectedErrors.Length != _calc.Errors.Count)
+            if (expectedErrors.Length != calculator.Errors.Count)
             {
-                TestException.Throw("Error Count", expectedErrors.Length.XToString(), _calc.Errors.Count.XToString());
+                TestException.Throw("Error Count", expectedErrors.Length.XToString(), calculator.Errors.Count.XToString());
             }
 
-            for (int index = 0; index < _calc.Errors.Count; index++)
+            for (int index = 0; index < calculator.Errors.Count; index++)
             {
-                Error error = _calc.Errors[index];
+                Error error = calculator.Errors[index];
                 Error expectedError = expectedErrors[index];
 
                 // All four fields must match, in the order reported.
