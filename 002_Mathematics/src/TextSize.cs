@@ -1,6 +1,3 @@
-#if WINDOWS_PHONE
-#endif
-
 namespace Mathematics
 {
     public class TextSize

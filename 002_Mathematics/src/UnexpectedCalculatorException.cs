@@ -1,6 +1,4 @@
 using System;
-#if WINDOWS_PHONE
-#endif
 
 namespace Mathematics
 {
